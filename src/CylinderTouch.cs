@@ -175,11 +175,12 @@ public class CylinderTouch : MonoBehaviour
                 }
             }
             // The baseline is cleared once either finger lifts, and is set again when a finger
-            // lands.
+            // lands. A drag by the finger that stays starts from where it is.
             if (Input.GetTouch(0).phase == TouchPhase.Ended || Input.GetTouch(1).phase == TouchPhase.Ended)
             {
                 oldPos0 = Vector2.zero;
                 oldPos1 = Vector2.zero;
+                lastPos = Input.GetTouch(Input.GetTouch(0).phase == TouchPhase.Ended ? 1 : 0).position;
             }
         }
     }

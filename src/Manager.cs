@@ -215,7 +215,7 @@ public class Manager: MonoBehaviour
 		if (!string.IsNullOrEmpty(str)) {
 			try {
 				string saveDir = Path.GetDirectoryName(str);
-				if (!Directory.Exists(saveDir)) {
+				if (saveDir != "" && !Directory.Exists(saveDir)) {
 					Directory.CreateDirectory(saveDir);
 				}
 				
@@ -251,6 +251,7 @@ public class Manager: MonoBehaviour
 				else {
 					bytes = tex2d.EncodeToJPG();
 				}
+				Destroy(tex2d);
 				
 				File.WriteAllBytes(str, bytes);
 				mpCtrl.Call_PictureSaved(1, str);
@@ -310,7 +311,7 @@ public class Manager: MonoBehaviour
     {
         string[] s = str.Split(',');
         int w, h;
-        if(int.TryParse(s[0], out w) && int.TryParse(s[1], out h)) {
+        if(s.Length > 1 && int.TryParse(s[0], out w) && int.TryParse(s[1], out h)) {
             wideAngleTouch.SetWideAngle(w, h);
         }
     }

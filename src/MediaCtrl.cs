@@ -127,7 +127,7 @@ public class MediaCtrl : MonoBehaviour
 	public void UnLoad()
 	{
 		m_bCheckFBO = false;
-		OnDestroy();
+		Call_UnLoad();
 		for (int i = 0; i < m_TargetMaterial.Length; ++i) {
 			if (m_TargetMaterial[i] != null) {
 				if (m_TargetMaterial[i].GetComponent<MeshRenderer>() != null) {

@@ -22,7 +22,7 @@ public class MeshCtrl : MonoBehaviour
 
     void OnGUI()
     {
-        // Test button: each press scales the next 10 vertices by 1.5.
+        // Test button: each press scales the next 10 vertices by 1.5, up to the last one.
         if (GUILayout.Button(@"
           更改Mesh          
 "))
@@ -32,7 +32,7 @@ public class MeshCtrl : MonoBehaviour
                 meshFilter = GetComponent<MeshFilter>();
                 vertices = meshFilter.mesh.vertices;
             }
-            for (int i = 0; i < 10; ++i)
+            for (int i = 0; i < 10 && di < vertices.Length; ++i)
                 vertices[di++] *= 1.5f;
             Debug.Log(di);
             // The array must be assigned back to the mesh for the change to show.

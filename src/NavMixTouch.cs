@@ -83,9 +83,9 @@ public class NavMixTouch : MonoBehaviour
             immCams[i].transform.Rotate(Vector3.down * rSpeed[i], Space.World);
         }
 
+        navTouch = false;
         if (Input.touchCount > 0)
         {
-            navTouch = false;
             for (int i = 0; i < immCams.Length; i++)
             {
                 mPos = immCams[i].ScreenToViewportPoint(Input.GetTouch(0).position);
@@ -172,8 +172,8 @@ public class NavMixTouch : MonoBehaviour
                 {
                     lastPos = Input.GetTouch(0).position;
                     rSpeed[camID] = 0;
-                    // Tweens started in SingleTouchEnd carry the camera name as their id. Killing
-                    // them here stops leftover easing from fighting the new drag.
+                    // Tweens started in SingleTouchEnd or at a pinch's end carry the camera name as
+                    // their id. Killing them here stops leftover easing from fighting the new drag.
                     DOTween.Kill(tCam.name);
                 }
                 else if (Input.GetTouch(0).phase == TouchPhase.Moved)
@@ -263,18 +263,19 @@ public class NavMixTouch : MonoBehaviour
                             // The duration grows with the overshoot. With fov 90 and degree 60, it
                             // is (60-45)/(90-45) = 1/3 of Manager.sphereBounce.
                             DOTween.To(() => eulerX[0], x => eulerX[0] = x, fov[0] / 2, (degree - fov[0] / 2) / (90 - fov[0] / 2) * Manager.sphereBounce)
-                            .OnUpdate(() => { immCams[0].transform.eulerAngles = new Vector3(eulerX[0], immCams[0].transform.eulerAngles.y, immCams[0].transform.eulerAngles.z); });
+                            .OnUpdate(() => { immCams[0].transform.eulerAngles = new Vector3(eulerX[0], immCams[0].transform.eulerAngles.y, immCams[0].transform.eulerAngles.z); }).SetId(immCams[0].name);
                         }
                         else
                         {
                             eulerX[1] = immCams[1].transform.eulerAngles.x;
 
                             DOTween.To(() => eulerX[1], x => eulerX[1] = x, fov[1] / 2, (degree - fov[1] / 2) / (90 - fov[1] / 2) * Manager.sphereBounce)
-                            .OnUpdate(() => { immCams[1].transform.eulerAngles = new Vector3(eulerX[1], immCams[1].transform.eulerAngles.y, immCams[1].transform.eulerAngles.z); });
+                            .OnUpdate(() => { immCams[1].transform.eulerAngles = new Vector3(eulerX[1], immCams[1].transform.eulerAngles.y, immCams[1].transform.eulerAngles.z); }).SetId(immCams[1].name);
                         }
                     }
 
                     oldPos0 = oldPos1 = Vector2.zero;
+                    lastPos = Input.GetTouch(Input.GetTouch(0).phase == TouchPhase.Ended ? 1 : 0).position;
                 }
             }
         }
@@ -441,7 +442,7 @@ public class NavMixTouch : MonoBehaviour
             immCams[1].rect = new Rect(2 / 3f, y + iHeight, 1, iHeight);
             planeCamera.rect = new Rect(0, y, 1, iHeight);
             blCamera.rect = new Rect(0, 0, 1, y);
-            trCamera.rect = new Rect(0, height, 1, 1);
+            trCamera.rect = new Rect(0, y + height, 1, 1);
         }
         else
         {
@@ -455,7 +456,7 @@ public class NavMixTouch : MonoBehaviour
             immCams[1].rect = new Rect(x + width * 2 / 3, 1 / 3f, width / 3, 1 / 3f);
             planeCamera.rect = new Rect(x, 0, width, 1 / 3f);
             blCamera.rect = new Rect(0, 0, x, 1);
-            trCamera.rect = new Rect(width, 0, 1, 1);
+            trCamera.rect = new Rect(x + width, 0, 1, 1);
         }
     }
 

@@ -62,6 +62,8 @@ public class NavSphereTouch : MonoBehaviour {
 
     public void OnEnable()
     {
+        if (mainCamera == null)
+            return;
         SetNavWindowSize(-1);
         // 横屏orthographicSize=2.5,竖屏=2.5/aspect
         if (Screen.width < Screen.height)
@@ -313,7 +315,7 @@ public class NavSphereTouch : MonoBehaviour {
                     DOTween.To(() => eulerX, x => eulerX = x, (fov / 2f), (degree - fov / 2f) / (90 - fov / 2f) * Manager.sphereBounce).OnUpdate(() =>
                     {
                         mCamera.eulerAngles = new Vector3(eulerX, mCamera.eulerAngles.y, mCamera.eulerAngles.z);
-                    });
+                    }).SetId(mCamera.name);
                 }
 
                 // fov is clamped to exactly 90, so this holds after a full pinch-in.
@@ -334,6 +336,7 @@ public class NavSphereTouch : MonoBehaviour {
 
                 oldPos0 = Vector2.zero;
                 oldPos1 = Vector2.zero;
+                lastPos = Input.GetTouch(Input.GetTouch(0).phase == TouchPhase.Ended ? 1 : 0).position;
             }
         }
 

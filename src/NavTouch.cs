@@ -53,6 +53,8 @@ public class NavTouch : MonoBehaviour {
 
     public void OnEnable()
     {
+        if (mainCamera == null)
+            return;
         SetNavWindowSize(-1);
     }
 
@@ -205,12 +207,13 @@ public class NavTouch : MonoBehaviour {
                     DOTween.To(() => eulerX, x => eulerX = x, (fov / 2f), (degree - fov / 2f) / (90 - fov / 2f) * Manager.sphereBounce).OnUpdate(() =>
                     {
                         mCamera.eulerAngles = new Vector3(eulerX, mCamera.eulerAngles.y, mCamera.eulerAngles.z);
-                    });
+                    }).SetId(mCamera.name);
                 }
 
                 // Cleared so the next pinch measures from its own start.
                 oldPos0 = Vector2.zero;
                 oldPos1 = Vector2.zero;
+                lastPos = Input.GetTouch(Input.GetTouch(0).phase == TouchPhase.Ended ? 1 : 0).position;
             }
         }
 

@@ -181,7 +181,7 @@ public class SphereTouch : MonoBehaviour {
             }
             if (Input.GetTouch(0).phase == TouchPhase.Ended || Input.GetTouch(1).phase == TouchPhase.Ended)
             {
-                SpringBack();
+                SpringBack()?.SetId(mCamera.name);
                 if (fov == 90 && mState == 2)
                 {
                     mState = 1;//透视投影
@@ -196,6 +196,7 @@ public class SphereTouch : MonoBehaviour {
                 }
                 oldPos0 = Vector2.zero;
                 oldPos1 = Vector2.zero;
+                lastPos = Input.GetTouch(Input.GetTouch(0).phase == TouchPhase.Ended ? 1 : 0).position;
             }
         }
     }

@@ -214,6 +214,7 @@ public class WideAngleTouch : MonoBehaviour
                     mState = 1;     //Unlock UI
                 // Cleared so the next pinch has to set new starting points on Began.
                 oldPos0 = oldPos1 = Vector2.zero;
+                lastPos = Input.GetTouch(Input.GetTouch(0).phase == TouchPhase.Ended ? 1 : 0).position;
             }
         }
         else        //No touch

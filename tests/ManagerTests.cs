@@ -63,7 +63,7 @@ public class ManagerTests : SceneTest
         var before = mesh.uv;
 
         var (log, _) = Capture("SetWideAngleWH 1069");
-        Assert.Contains("IndexOutOfRangeException", log);
+        Assert.Equal("", log);
         Assert.Equal(before, mesh.uv);
 
         Run("SetWideAngleWH 2,1");

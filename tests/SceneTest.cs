@@ -61,6 +61,17 @@ public abstract class SceneTest
         Run($"touch Ended {cx - to / 2} {cy} Ended {cx + to / 2} {cy}");
     }
 
+    // Two fingers land, the first lifts, and the other moves 1 px right and up, then lifts.
+    protected static void LiftOneThenMove(int x0, int y0, int x1, int y1) =>
+        Run($"touch Began {x0} {y0} Began {x1} {y1}", $"touch Ended {x0} {y0} Stationary {x1} {y1}", $"touch Moved {x1 + 1} {y1 + 1}", $"touch Ended {x1 + 1} {y1 + 1}");
+
+    // A finger at (x, y) tilts the view 11.7 degrees up, a second lands 40 px to its right, both
+    // lift (the pitch starts to spring back), and a new finger at once tilts it 25 degrees down
+    // and is held there for a frame.
+    protected static void SpringBackThenDrag(int x, int y) =>
+        Run($"touch Began {x} {y}", $"touch Moved {x} {y - 140}", $"touch Stationary {x} {y - 140} Began {x + 40} {y - 140}",
+            $"touch Ended {x} {y - 140} Ended {x + 40} {y - 140}", $"touch Began {x} {y - 140}", $"touch Moved {x} {y + 160}", $"touch Stationary {x} {y + 160}");
+
     protected static Transform Find(int mode, string name) => Scene.modes[mode].transform.Find(name);
     // How far the yaw turned in one more frame, in degrees, left positive.
     protected static float TurnInOneFrame(Transform t)

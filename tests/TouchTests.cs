@@ -21,6 +21,9 @@ public class TouchTests : SceneTest
         Assert.InRange(cam.eulerAngles.x, 10, 40);     // 2 s back to fov/2
         Run("frames 65");
         Assert.Equal(45, cam.eulerAngles.x, 2);
+
+        LiftOneThenMove(900, 100, 960, 1000);            // the finger left moves from where it is
+        Assert.Equal(45, cam.eulerAngles.x, 0);
     }
 
     [Fact]
@@ -35,6 +38,9 @@ public class TouchTests : SceneTest
         Run("frames 15");
         Assert.False(pCtrl._changing || cam.orthographic);
         Assert.Equal(45, cam.transform.eulerAngles.x, 2);
+        SpringBackThenDrag(960, 540);                    // the drag stops the pinch's spring back
+        Assert.Equal(45 + 160 / 12f, cam.transform.eulerAngles.x, 2);
+        Run("touch Ended 960 700");
 
         Pinch(300, 1300, 3);
         Assert.Equal(50, cam.fieldOfView);
@@ -81,6 +87,10 @@ public class TouchTests : SceneTest
         Assert.Equal(-50, mesh.vertices.Min(v => v.z), 2);
         Assert.Equal(0.02f, cyl.localScale.x, 4);
         Assert.Equal(0, cyl.eulerAngles.x, 2);
+
+        LiftOneThenMove(400, 300, 1400, 900);            // no jump from before the pinch to unroll it
+        Run("frames 65");
+        Assert.Equal(0.02f, cyl.localScale.x, 4);
     }
 
     [Fact]
@@ -99,6 +109,11 @@ public class TouchTests : SceneTest
         Assert.Equal(0, t.eulerAngles.x, 2);
         Run("touch Ended 960 600", "frames 65");
         Assert.Equal(45, t.eulerAngles.x, 2);
+        SpringBackThenDrag(960, 540);
+        Assert.Equal(45 + 160 / 12f, t.eulerAngles.x, 2);
+        Run("touch Ended 960 700");
+        LiftOneThenMove(300, 100, 960, 1000);
+        Assert.Equal(45 + 161 / 12f, t.eulerAngles.x, 2);
 
         Pinch(300, 1300, 5);
         Assert.Equal(30, cam.fieldOfView);
@@ -122,6 +137,12 @@ public class TouchTests : SceneTest
         Run("frames 5");
         Assert.NotEqual(180, cams[1].transform.eulerAngles.y, 1);
         Assert.Equal(0, cams[0].transform.eulerAngles.y, 2);
+        Assert.Equal(0, Find(6, "mask").GetComponent<MeshFilter>().mesh.vertexCount);   // cleared once the finger lifts
+        SpringBackThenDrag(1300, 540);
+        Assert.Equal(45 + 160 / 12f, cams[1].transform.eulerAngles.x, 2);
+        Run("touch Ended 1300 700");
+        LiftOneThenMove(1200, 650, 1450, 400);
+        Assert.Equal(45 + 161 / 12f, cams[1].transform.eulerAngles.x, 2);
 
         Pinch(100, 300, 1, 1320, 900);
         Assert.Equal(90 - 200 / 60f, cams[0].fieldOfView, 2);
@@ -130,8 +151,11 @@ public class TouchTests : SceneTest
         Run("touch Began 780 720", "touch Ended 780 720");       // the middle of the map
         Assert.Equal(-1, cams[0].transform.forward.y, 3);
 
+        var tr = Find(6, "TR Camera").GetComponent<Camera>();
+        Assert.Equal((1 - 0.5625f) / 2 + 0.5625f, tr.rect.x, 3);              // right of the panel
         Run("screen 1080 1920", "frames 7");
         Assert.Equal(2 / 3f, cams[0].rect.x, 3);
+        Assert.Equal((1 - 1.1f * 0.5625f) / 2 + 1.1f * 0.5625f, tr.rect.y, 3);  // above the panel
         Assert.Equal(-1 / 3f, Find(6, "Nav Camera").GetComponent<Camera>().rect.x, 3);
     }
 
@@ -154,6 +178,8 @@ public class TouchTests : SceneTest
         Assert.Equal(0, TurnInOneFrame(t), 3);
         Run("SetWideAngleTour true");
         Assert.Equal(1, TurnInOneFrame(t), 2);
+        LiftOneThenMove(900, 300, 960, 700);
+        Assert.Equal(1 / 60f, t.eulerAngles.x, 3);
 
         Pinch(300, 1300, 3);
         Assert.Equal(30, cam.fieldOfView);
@@ -186,6 +212,11 @@ public class TouchTests : SceneTest
         Assert.False(cam.orthographic);
         Assert.Equal(45, cam.transform.eulerAngles.x, 2);
         Assert.Equal(1 - (1 / 3f) / cam.aspect, nav.rect.x, 3);
+        SpringBackThenDrag(960, 540);
+        Assert.Equal(45 + 160 / 12f, cam.transform.eulerAngles.x, 2);
+        Run("touch Ended 960 700");
+        LiftOneThenMove(300, 100, 960, 1000);
+        Assert.Equal(45 + 161 / 12f, cam.transform.eulerAngles.x, 2);
 
         Run("touch Began 1740 180", "touch Ended 1740 180");
         Assert.Equal(-1, cam.transform.forward.y, 3);
