@@ -57,7 +57,7 @@ public class NavMixTouch : MonoBehaviour
     {
         immCamera = immCams[0];
         tCam = immCamera.transform;
-        eulerX[0] = tCam.transform.eulerAngles.x;
+        eulerX[0] = tCam.eulerAngles.x;
         eulerX[1] = immCams[1].transform.eulerAngles.x;
         OnEnable();
 
@@ -294,7 +294,7 @@ public class NavMixTouch : MonoBehaviour
                 DOTween.To(() => eulerX[0], x => eulerX[0] = x, fov[0] / 2, (degree - fov[0] / 2) / (90 - fov[0] / 2) * Manager.sphereBounce).OnUpdate(() =>
                 {
                     immCams[0].transform.eulerAngles = new Vector3(eulerX[0], immCams[0].transform.eulerAngles.y, immCams[0].transform.eulerAngles.z);
-                }).SetId(immCams[0].name); ;
+                }).SetId(immCams[0].name);
             }
             else
             {

@@ -47,7 +47,7 @@ public class NavSphereTouch : MonoBehaviour {
             mainCamera = this.GetComponent<Camera>();
         }
         mCamera = mainCamera.transform;
-        eulerX = mCamera.transform.eulerAngles.x;
+        eulerX = mCamera.eulerAngles.x;
         // Runs OnEnable again now that mainCamera is set, so the overview rect uses this camera's
         // aspect.
         OnEnable();

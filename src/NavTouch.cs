@@ -41,7 +41,7 @@ public class NavTouch : MonoBehaviour {
             mainCamera = this.GetComponent<Camera>();
         }
         mCamera = mainCamera.transform;
-        eulerX = mCamera.transform.eulerAngles.x;
+        eulerX = mCamera.eulerAngles.x;
         // Runs OnEnable again now that mainCamera is set, so the overview rect uses this camera's
         // aspect.
         OnEnable();

@@ -248,7 +248,7 @@ public class WideAngleTouch : MonoBehaviour
     public void SetWideAngle(int w, int h)
     {
         // a is the width/height ratio; UV y is stretched by a around 0.5.
-        float a = (float)w / (float)h;
+        float a = (float)w / h;
         System.Array.Copy(uv0, uv, uv.Length);
         System.Array.Copy(vertices0, vertices, vertices.Length);
 
