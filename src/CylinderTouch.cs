@@ -339,7 +339,7 @@ public class CylinderTouch : MonoBehaviour
         // opt
         for (int i = 200; i > 100; i--)
         {
-            for (int j = 0; j < 201 - 100; j++)
+            for (int j = 0; j < 101; j++)
             {
                 vertices[i + j * 201] = tempVertices[i + j * 201] + FlipX(vec[200 - i]);
             }
@@ -354,7 +354,7 @@ public class CylinderTouch : MonoBehaviour
         // relative to the current pose.
         tempVertices = mesh.vertices;
 
-        for (int i = 0; i < 100; i++)
+        for (int i = 0; i < vec.Length; i++)
         {
             vec[i] = Vector3.zero;
         }

@@ -408,7 +408,7 @@ public class Manager: MonoBehaviour
 	{
         float pr;
         if (float.TryParse(str, out pr)) {
-            for (int i = 0; i < 5; ++i) {
+            for (int i = 0; i < cyMesh.Length; ++i) {
                 SetSphereUV(cyMesh[i], pr);
             }
         }
