@@ -402,16 +402,16 @@ public class CylinderTouch : MonoBehaviour
 
         // Integer division. With odd sh the ring loop fills 2 * (sh / 2) + 1 rows, one fewer than
         // allocated, so sh should be even.
-        int hight = sh / 2;
+        int halfHeight = sh / 2;
         for (int i = 0; i <= sw; i++)
         {
-            // Bottom ring at y = -hight. Column 0 starts at (0, -r), facing -z, and the angle goes
-            // round to 2π at column sw.
-            vtx[i] = new Vector3(hight * Mathf.Sin(i * 2 * Mathf.PI / sw), -hight, -hight * Mathf.Cos(i * 2 * Mathf.PI / sw));
+            // Bottom ring at y = -halfHeight. Column 0 starts at (0, -r), facing -z, and the angle
+            // goes round to 2π at column sw.
+            vtx[i] = new Vector3(halfHeight * Mathf.Sin(i * 2 * Mathf.PI / sw), -halfHeight, -halfHeight * Mathf.Cos(i * 2 * Mathf.PI / sw));
         }
 
         int idx = sw + 1;
-        for (int i = -(hight - 1); i <= hight; i++)
+        for (int i = -(halfHeight - 1); i <= halfHeight; i++)
         {
             for (int j = 0; j <= sw; j++)
             {

@@ -5,7 +5,7 @@ public class MeshCtrl : MonoBehaviour
     private MeshFilter meshFilter;
     private Mesh mesh;
     private Vector3[] vertices;
-    private int di = 0;
+    private int nextVertex = 0;
     private Vector3[] tweenVertices = new Vector3[4];
 
     private void Start()
@@ -32,9 +32,9 @@ public class MeshCtrl : MonoBehaviour
                 meshFilter = GetComponent<MeshFilter>();
                 vertices = meshFilter.mesh.vertices;
             }
-            for (int i = 0; i < 10 && di < vertices.Length; ++i)
-                vertices[di++] *= 1.5f;
-            Debug.Log(di);
+            for (int i = 0; i < 10 && nextVertex < vertices.Length; ++i)
+                vertices[nextVertex++] *= 1.5f;
+            Debug.Log(nextVertex);
             // The array must be assigned back to the mesh for the change to show.
             meshFilter.mesh.vertices = vertices;
         }

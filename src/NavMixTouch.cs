@@ -160,7 +160,7 @@ public class NavMixTouch : MonoBehaviour
 
     void ImmCameraTouch()
     {
-        #region 3.多设备拖拽
+        #region 多设备拖拽
         if (Input.touchCount == 1)
         {
             mPos = immCamera.ScreenToViewportPoint(Input.GetTouch(0).position);
@@ -368,7 +368,7 @@ public class NavMixTouch : MonoBehaviour
     void NavMaskMesh()
     {
         float fv = immCamera.fieldOfView / 2;
-        Vector3[] f;
+        Vector3[] corners;
         // When the pitch is below half the fov, the top rays would miss the ground. The top
         // corners are therefore taken as if the camera were pitched to fv, and the real rotation
         // is then restored.
@@ -380,14 +380,14 @@ public class NavMixTouch : MonoBehaviour
             Vector3[] p1 = GetCorners(2);
 
             tCam.eulerAngles = v;
-            f = GetCorners(2);
-            f[0] = p1[0];
-            f[1] = p1[1];
+            corners = GetCorners(2);
+            corners[0] = p1[0];
+            corners[1] = p1[1];
 
         }
         else
         {
-            f = GetCorners(2);
+            corners = GetCorners(2);
         }
 
         RaycastHit hit;
@@ -395,15 +395,15 @@ public class NavMixTouch : MonoBehaviour
         {
             // Each edge is sampled at segment points, giving segment*4 outline vertices. When a
             // ray misses, the vertex keeps its value from an earlier frame.
-            Vector3 tempStep = (f[(v + 1) % 4] - f[v]) / segment;
-            if (Physics.Raycast(tCam.position, f[v] - tCam.position, out hit, 10))
+            Vector3 tempStep = (corners[(v + 1) % 4] - corners[v]) / segment;
+            if (Physics.Raycast(tCam.position, corners[v] - tCam.position, out hit, 10))
             {
                 navVertices[v * segment] = hit.point;
             }
 
             for (int i = 1; i < segment; i++)
             {
-                if (Physics.Raycast(tCam.position, f[v] + tempStep * i - tCam.position, out hit, 10))
+                if (Physics.Raycast(tCam.position, corners[v] + tempStep * i - tCam.position, out hit, 10))
                 {
                     navVertices[v * segment + i] = hit.point;
                 }

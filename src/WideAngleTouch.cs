@@ -267,9 +267,9 @@ public class WideAngleTouch : MonoBehaviour
         mesh.vertices = vertices;
     }
 
-    public void SetWideAngleTour(bool bo)
+    public void SetWideAngleTour(bool tour)
     {
-        if (bo)
+        if (tour)
         {
             // Keeps any drift already running instead of overriding it.
             if (rSpeed == 0f)
